@@ -1,6 +1,7 @@
 // Stand-in for the STM32 programmer command line, for running the installer without a device.
 // The device's flash is the image file named by the environment variable DEVICE_IMAGE: byte 0 is
 // address 0x08000000, words are little-endian and bytes past the file's end read as erased 0xFF.
+// As in flash, writing only clears bits, so a page must be erased before it is written again.
 // It takes the arguments class CMD gives: -c port=SWD, -r32 ADDRESS BYTES, -e [PAGE],
 // -w32 ADDRESS WORDS..., -d FILE ADDRESS and -v.
 using System.Buffers.Binary;
@@ -44,11 +45,7 @@ for (int i = 0; i < args.Length; i++)
             break;
 
         case "-e":
-            long page = long.Parse(args[++i].Trim('[', ']')) * PageSize;
-            for (long b = page; b < Math.Min(page + PageSize, image.Count); b++)
-            {
-                image[(int)b] = 0xFF;
-            }
+            Erase(long.Parse(args[++i].Trim('[', ']')));
             break;
 
         case "-w32":
@@ -66,6 +63,10 @@ for (int i = 0; i < args.Length; i++)
         case "-d":
             downloaded = File.ReadAllBytes(args[++i]);
             downloadOffset = Offset(args[++i]);
+            for (long page = downloadOffset / PageSize; page <= (downloadOffset + downloaded.Length - 1) / PageSize; page++)
+            {
+                Erase(page);
+            }
             Write(downloadOffset, downloaded);
             break;
 
@@ -101,7 +102,15 @@ void Write(long offset, byte[] bytes)
     }
     for (int b = 0; b < bytes.Length; b++)
     {
-        image[(int)offset + b] = bytes[b];
+        image[(int)offset + b] &= bytes[b];
+    }
+}
+
+void Erase(long page)
+{
+    for (long b = page * PageSize; b < Math.Min((page + 1) * PageSize, image.Count); b++)
+    {
+        image[(int)b] = 0xFF;
     }
 }
 
