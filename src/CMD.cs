@@ -66,8 +66,8 @@ namespace AscentInstaller
         /// <param name="data">The words as given by <see cref="To_Hex_String"/>.</param>
         public static string Write_Flash(string page, string data)
         {
-            int address = FlashMemoryMap.BaseAddress + FlashPage.SizeBytes * int.Parse(page);
-            return $"-c port=SWD -e [{page}] -w32 0x{address:x8} {data}";
+            string address = new FlashPage(int.Parse(page), []).AddressString;
+            return $"-c port=SWD -e [{page}] -w32 {address} {data}";
         }
 
         /// <summary>
