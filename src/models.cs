@@ -126,9 +126,9 @@ namespace AscentInstaller
         {
             FirmwareInfo? ret = new FirmwareInfo();
 
-            // Only the text after the first occurrence of FilenameBase is kept. The first two
-            // tokens of that text become major and minor; anything after them is ignored.
-            string[] tokens = filename.Split(FilenameBase, StringSplitOptions.RemoveEmptyEntries)[0].Split(FirmwareInfo.Separator, StringSplitOptions.RemoveEmptyEntries);
+            // Only the text after the first occurrence of FilenameBase, in any letter case, is kept.
+            // The first two tokens of that text become major and minor; anything after them is ignored.
+            string[] tokens = filename.ToLower().Split(FilenameBase, 2, StringSplitOptions.None)[^1].Split(FirmwareInfo.Separator, StringSplitOptions.RemoveEmptyEntries);
             if (tokens.Length < 2)
             {
                 Logger.Error("Invalid firmware filename - no version number");

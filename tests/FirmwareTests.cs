@@ -14,6 +14,9 @@ public class FirmwareTests(InstallerFixture fixture)
         var firmware = Summit.Instance.ParseFirmwareVersion("summit_firmware_1.29.hex")!;
         Assert.Same(Summit.Instance, firmware.TargetModel);
         Assert.Equal(new FirmwareVersion(1, 29), firmware.Version);
+
+        Assert.True(Ascent.Instance.IsValidFirmwareFilename("Ascent_Firmware_1.22.hex"));
+        Assert.Equal(new FirmwareVersion(1, 29), Summit.Instance.ParseFirmwareVersion("2024_05_summit_firmware_1.29.hex")!.Version);
     }
 
     [Fact]
