@@ -149,9 +149,9 @@ namespace AscentInstaller
         /// <param name="serial_number">The serial number of the device.</param>
         public virtual void SetSerialNumber(int serial_number)
         {
-            // The index is cast from uint to int, so an index at or beyond the page length throws
-            // IndexOutOfRangeException rather than growing the array.
-            _pages[SerialNumberPage].Data[(int)SerialNumberIndex] = serial_number;
+            // An index at or beyond the page length throws IndexOutOfRangeException rather than
+            // growing the array.
+            _pages[SerialNumberPage].Data[SerialNumberIndex] = serial_number;
         }
 
         /// <summary>
@@ -163,8 +163,8 @@ namespace AscentInstaller
             // Major and minor go into two adjacent slots, so the page needs at least
             // FirmwareVersionIndex + 2 elements. Ascent uses slots 0 and 1 of a two-element page,
             // and Summit uses slots 3 and 4 of a five-element page.
-            _pages[FirmwareVersionPage].Data[(int)FirmwareVersionIndex] = version.Major;
-            _pages[FirmwareVersionPage].Data[(int)FirmwareVersionIndex + 1] = version.Minor;
+            _pages[FirmwareVersionPage].Data[FirmwareVersionIndex] = version.Major;
+            _pages[FirmwareVersionPage].Data[FirmwareVersionIndex + 1] = version.Minor;
         }
 
         /// <summary>
