@@ -87,8 +87,8 @@ namespace AscentInstaller
                 // Drops the last two hex digits, one byte, of the base key, because that byte
                 // carries the flash map version. For example, a key of 0x0a0b0c03 gives "0a0b0c",
                 // leaving "03" for Read_FlashMap_Version to parse.
-                string temp = FlashMap.BaseKey.ToString("x8");
-                return temp.Substring(0, temp.Length - 2);
+                string baseKey = FlashMap.BaseKey.ToString("x8");
+                return baseKey.Substring(0, baseKey.Length - 2);
             }
         }
 
@@ -212,9 +212,7 @@ namespace AscentInstaller
             // Major and minor are stored as two hex words, so "0a" and "14" give version 10.20.
             int major = int.Parse(dataStrings[0], NumberStyles.HexNumber);
             int minor = int.Parse(dataStrings[1], NumberStyles.HexNumber);
-            string versionStr = $"{major}.{minor}";
-
-            Logger.Log("Found version " + versionStr + " installed");
+            Logger.Log($"Found version {major}.{minor} installed");
 
             return new FirmwareVersion(major, minor);
         }
@@ -258,14 +256,14 @@ namespace AscentInstaller
             int ret = -1;
 
             // Read firmware key
-            string tempStr = CMD.Run_Programmer(CMD.Read_Flash(FirmwareKeyAddress, 1));
-            if (tempStr.Equals("Error connecting to device"))
+            string result = CMD.Run_Programmer(CMD.Read_Flash(FirmwareKeyAddress, 1));
+            if (result.Equals("Error connecting to device"))
             {
                 return ret;
             }
 
             // Parse response into data for each address we requested to read from
-            var buffer = CMD.Extract_Data_Strings(tempStr, FirmwareKeyAddress);
+            var buffer = CMD.Extract_Data_Strings(result, FirmwareKeyAddress);
             if (buffer.Count == 0)
             {
                 return ret;
