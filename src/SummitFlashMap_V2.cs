@@ -1,4 +1,4 @@
-using AscentInstaller;
+namespace AscentInstaller;
 
 public sealed class SummitFlashMap_V2 : SummitFlashMap
 {
